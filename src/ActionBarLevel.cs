@@ -7,10 +7,7 @@ using Torritix.Toad.Implementation.SmartGrid;
 using Quest.Toad.Notification;
 using Quest.Toad.Util;
 using DevExpress.XtraEditors.Repository;
-using Quest.Toad.Grid.Picture;
-using Quest.Toad.Preferences;
 using System.Windows.Forms;
-using Quest.Toad.Settings;
 
 namespace Torritix.Toad.Implementation
 {

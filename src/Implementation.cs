@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 
-using Torritix.Toad.Implementation.Controls;
 using Torritix.Toad.Interface;
 using Quest.Toad.Util;
 using System.Reflection;
@@ -11,7 +10,6 @@ using System.Runtime.Serialization;
 using Quest.Toad.Db;
 using Quest.Toad.Loading;
 using Torritix.Toad.Implementation.SmartGrid;
-using Quest.Toad.Settings;
 using Quest.Toad.Map;
 using Quest.Toad.Grid;
 using Quest.Toad.Help;

@@ -7,6 +7,7 @@ using Quest.Toad.Editor;
 using Quest.Toad.Gui;
 using Quest.Toad.QueryBuilder;
 using Quest.Toad.Util;
+using Global = Quest.Toad.Util.Global;
 
 namespace Torritix.Toad.Implementation.SmartGrid
 {
