@@ -1,5 +1,5 @@
 // Stand-in for the host application's window: documents (ActionDocument) in tabs, the document
-// commands, the connections, and the registered actions in a menu and a tool strip.
+// commands, the connections, and the registered actions in a menu and a tool bar.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -64,7 +64,7 @@ namespace Quest.Toad.Gui
     public class MainForm : Form
     {
         readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill, ImageList = Global.ImageList };
-        readonly ToolStrip tools = new ToolStrip();
+        readonly FlowLayoutPanel tools = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 30 };
         readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
         readonly List<Action> updates = new List<Action>();
         readonly BarManager bars = new BarManager();
@@ -189,7 +189,7 @@ namespace Quest.Toad.Gui
 
         /// <summary>
         /// A menu item that runs the action; an action with an update method also gets a tool button
-        /// that the active document sets up; a UIActionEntry's control goes to the tool strip.
+        /// that the active document sets up; a UIActionEntry's control goes to the tool bar.
         /// </summary>
         void AddAction(ToolStripMenuItem menu, ActionEntry entry)
         {
@@ -199,7 +199,7 @@ namespace Quest.Toad.Gui
             {
                 BarEditItem edit = method.Invoke(null, new object[] { entry, bars }) as BarEditItem;
                 if (edit != null)
-                    tools.Items.Add(SpinBox(edit));
+                    tools.Controls.Add(SpinBox(edit));
                 return;
             }
             Action run = () =>
@@ -213,9 +213,9 @@ namespace Quest.Toad.Gui
             if (invoker.Update == null)
                 return;
             BarButtonItem button = new BarButtonItem { Caption = entry.Caption };
-            ToolStripButton tool = new ToolStripButton(entry.Caption);
+            Button tool = new Button { Text = entry.Caption, AutoSize = true, TextImageRelation = TextImageRelation.ImageBeforeText };
             tool.Click += (s, e) => Run(run);
-            tools.Items.Add(tool);
+            tools.Controls.Add(tool);
             MethodInfo update = invoker.ActionType.GetMethod(invoker.Update);
             updates.Add(() =>
             {
@@ -228,7 +228,7 @@ namespace Quest.Toad.Gui
         }
 
         /// <summary>Shows the item's value; only a change by the user is written back, as a decimal.</summary>
-        ToolStripItem SpinBox(BarEditItem item)
+        Control SpinBox(BarEditItem item)
         {
             RepositoryItemSpinEdit spin = (RepositoryItemSpinEdit)item.Edit;
             NumericUpDown box = new NumericUpDown { Minimum = spin.MinValue, Maximum = spin.MaxValue, DecimalPlaces = spin.IsFloatValue ? 2 : 0, Width = item.Width };
@@ -244,7 +244,7 @@ namespace Quest.Toad.Gui
                 if (!showing)
                     item.EditValue = box.Value;
             };
-            return new ToolStripControlHost(box);
+            return box;
         }
     }
 }
