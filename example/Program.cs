@@ -17,16 +17,18 @@ namespace Example
     /// </summary>
     public static class Program
     {
+        const string Actions = "Torritix.Toad.Implementation.SmartGrid.Actions", Document = "Torritix.Toad.Implementation.SmartGrid.SmartGridDocument";
+
         // Name, caption, type, method and, for a tool button, its update method.
         static readonly string[][] ActionList =
         {
-            new[] { "SmartGrid.CreateDocument", "New grid...", "Torritix.Toad.Implementation.SmartGrid.Actions", "Wizard" },
-            new[] { "SmartGrid.SampleWizard", "New grid from a template...", "Torritix.Toad.Implementation.SmartGrid.Actions", "SampleWizard" },
-            new[] { "SmartGrid.FromEditor", "New grid from the editor's statement", "Torritix.Toad.Implementation.SmartGrid.Actions", "FromEditor" },
-            new[] { "SmartGrid.FromQueryBuilder", "New grid from the query builder", "Torritix.Toad.Implementation.SmartGrid.Actions", "FromQueryBuilder" },
-            new[] { "SmartGrid.EditModel", "Edit grid...", "Torritix.Toad.Implementation.SmartGrid.SmartGridDocument", "EditModel" },
-            new[] { "SmartGrid.AutoRefresh", "Auto refresh", "Torritix.Toad.Implementation.SmartGrid.SmartGridDocument", "ToggleAutoRefresh", "ToggleAutoRefreshUpdate" },
-            new[] { "SmartGrid.SendToAutomation", "Send to automation", "Torritix.Toad.Implementation.SmartGrid.SmartGridDocument", "SendToAutomation" },
+            new[] { "SmartGrid.CreateDocument", "New grid...", Actions, "Wizard" },
+            new[] { "SmartGrid.SampleWizard", "New grid from a template...", Actions, "SampleWizard" },
+            new[] { "SmartGrid.FromEditor", "New grid from the editor's statement", Actions, "FromEditor" },
+            new[] { "SmartGrid.FromQueryBuilder", "New grid from the query builder", Actions, "FromQueryBuilder" },
+            new[] { "SmartGrid.EditModel", "Edit grid...", Document, "EditModel" },
+            new[] { "SmartGrid.AutoRefresh", "Auto refresh", Document, "ToggleAutoRefresh", "ToggleAutoRefreshUpdate" },
+            new[] { "SmartGrid.SendToAutomation", "Send to automation", Document, "SendToAutomation" },
             new[] { "SmartGrid.Interval", "Auto refresh interval", "Torritix.Toad.Implementation.ActionBarLevel", "CreateControl" },
         };
 

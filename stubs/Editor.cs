@@ -1,6 +1,5 @@
 // Stand-in for the host application's SQL editor (Quest.Toad.Editor) and query builder
 // (Quest.Toad.QueryBuilder) documents.
-using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;

@@ -1,7 +1,6 @@
 // Stand-in for the host application's window: documents (ActionDocument) in tabs, the document
 // commands, the connections, and the registered actions in a menu and a tool bar.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.Linq;
@@ -66,7 +65,8 @@ namespace Quest.Toad.Gui
         readonly TabControl tabs = new TabControl { Dock = DockStyle.Fill, ImageList = Global.ImageList };
         readonly FlowLayoutPanel tools = new FlowLayoutPanel { Dock = DockStyle.Top, Height = 30 };
         readonly ToolStripStatusLabel status = new ToolStripStatusLabel();
-        readonly List<Action> updates = new List<Action>();
+        // Sets up the tool buttons for the active document.
+        Action updateTools = delegate { };
         readonly BarManager bars = new BarManager();
 
         /// <summary>Builds the menus from the connection tree and the actions registered so far.</summary>
@@ -123,8 +123,7 @@ namespace Quest.Toad.Gui
         void DocumentChanged()
         {
             NotificationManager.CurrentDocumentChanged(this, ActiveDocument);
-            foreach (Action update in updates)
-                update();
+            updateTools();
         }
 
         ToolStripMenuItem Add(ToolStripMenuItem menu, string text, Action run)
@@ -152,8 +151,7 @@ namespace Quest.Toad.Gui
             {
                 NotificationManager.Exception(this, exc is TargetInvocationException ? exc.InnerException : exc);
             }
-            foreach (Action update in updates)
-                update();
+            updateTools();
         }
 
         void Ask(FileDialog dialog, Action<string> run)
@@ -217,14 +215,14 @@ namespace Quest.Toad.Gui
             tool.Click += (s, e) => Run(run);
             tools.Controls.Add(tool);
             MethodInfo update = invoker.ActionType.GetMethod(invoker.Update);
-            updates.Add(() =>
+            updateTools += () =>
             {
                 bool active = invoker.ActionType.IsInstanceOfType(ActiveDocument);
                 if (active)
                     update.Invoke(ActiveDocument, new object[] { button });
                 tool.Enabled = active && button.Enabled;
                 tool.Image = active && button.ImageIndex >= 0 ? Global.ImageList.Images[button.ImageIndex] : null;
-            });
+            };
         }
 
         /// <summary>Shows the item's value; only a change by the user is written back, as a decimal.</summary>

@@ -3,12 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
-using Quest.Toad.ActionManagement;
 using Quest.Toad.ConnectionManager;
 using Quest.Toad.Db;
 using Quest.Toad.Gui;

@@ -9,7 +9,6 @@ using Quest.Toad.Db;
 using Quest.Toad.Editor;
 using Quest.Toad.Notification;
 using Quest.Toad.QueryBuilder;
-using Quest.Toad.Util;
 using Torritix.Toad.Implementation;
 using Torritix.Toad.Implementation.SmartGrid;
 using Torritix.Toad.Interface;
