@@ -93,6 +93,7 @@ namespace Torritix.Toad.SmartGrid
                 old.Dispose();
             panel.RowStyles.Clear();
             panel.RowCount = model.Queries.Length;
+            IToadConnection[] available = PluginInterface.Instance.AvailableConnections;
             foreach (SmartGridQuery query in model.Queries)
             {
                 IGridControl grid = PluginInterface.Instance.CreateGridViewControl();
@@ -103,7 +104,7 @@ namespace Torritix.Toad.SmartGrid
                 panel.Controls.Add(box);
                 try
                 {
-                    grid.ExportConnection = Fill(grid, query);
+                    grid.ExportConnection = Fill(grid, query, available);
                 }
                 catch (Exception exc)
                 {
@@ -113,15 +114,15 @@ namespace Torritix.Toad.SmartGrid
         }
 
         /// <summary>
-        /// Runs the query's last version on every schema of every connection of the model, each row
-        /// led by the connection's name and the schema. Gives the last connection used.
+        /// Runs the query's last version on every schema of every connection of the model found among
+        /// the available ones, each row led by the connection's name and the schema. Gives the last
+        /// connection used.
         /// </summary>
-        IToadConnection Fill(IGridControl grid, SmartGridQuery query)
+        IToadConnection Fill(IGridControl grid, SmartGridQuery query, IToadConnection[] available)
         {
             string sql = query.Versions[query.Versions.Length - 1].Query;
             FastTable table = new FastTable();
             IToadConnection last = null;
-            IToadConnection[] available = PluginInterface.Instance.AvailableConnections;
             foreach (SmartGridConnection entry in model.Connections)
             {
                 IToadConnection connection = available.FirstOrDefault(c => c.Identifier == entry.ConnectionIdentifier);
