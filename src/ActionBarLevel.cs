@@ -71,7 +71,7 @@ namespace Torritix.Toad.Implementation
             {
                 if (Instance == null)
                     return null;
-                return (string)Instance.EditValue;
+                return Instance.EditValue?.ToString();
             }
             set
             {
@@ -131,8 +131,8 @@ namespace Torritix.Toad.Implementation
             if (doc != null)
             {
                 this.EditValueChanged -= new EventHandler(Edit_EditValueChanged);
-                // The interval is written as a string, for example 5 becomes "5", so the Text
-                // getter can cast it back to string.
+                // The interval is written as a string, for example 5 becomes "5"; a user edit leaves
+                // a decimal, which the Text getter also returns as a string.
                 EditValue = String.Format("{0}", doc.AutoRefreshInterval);
                 this.EditValueChanged += new EventHandler(Edit_EditValueChanged);
             }

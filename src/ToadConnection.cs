@@ -230,6 +230,7 @@ namespace Torritix.Toad.Implementation
                 }
 
                 connection = null;
+                openedForPlugin = false;
             }
         }
 

@@ -275,14 +275,13 @@ namespace Torritix.Toad.Implementation
             if (connection == null)
                 return true;
 
-            // The wrapper pairs the node for the given connection with this document's current
-            // connection object.
+            // The wrapper pairs the node for the given connection with that connection object.
             return 
                 CheckAction(
                     "HandleConnection", 
                     new ToadConnection(
                         Quest.Toad.ConnectionManager.ConnectionHierarchy.Instance.Find((Quest.Toad.ConnectionManager.ConnectMediator)connection.ConnectOptions),
-                        this.Connection as Connection));
+                        connection as Connection));
         }
 
         public override bool CanHandleUI(IConnection connection)
@@ -294,7 +293,7 @@ namespace Torritix.Toad.Implementation
                     "HandleConnectionUI", 
                     new ToadConnection(
                         Quest.Toad.ConnectionManager.ConnectionHierarchy.Instance.Find((Quest.Toad.ConnectionManager.ConnectMediator)connection.ConnectOptions),
-                        this.Connection as Connection));
+                        connection as Connection));
         }
     }
 }

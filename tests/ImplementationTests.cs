@@ -86,6 +86,7 @@ namespace Tests
             reuser.Close();
             Assert.True(opened.Open);
             shop.Close();
+            shop.Close();
             Assert.False(opened.Open);
             Assert.Equal(ConnectionState.Closed, shop.State);
             ((Connection)shop.Connection).Close();
@@ -244,7 +245,10 @@ namespace Tests
             Assert.Equal(new[] { "SelectUndo", "SaveAs", "Print" }, done.Select(a => a.Operation));
             Assert.Equal("a.grid", document.FileName);
             Assert.Equal(false, done[2].Argument);
-            Assert.False(document.CanHandleUI(((ToadConnection)Plugin.AvailableConnections[0]).Connection));
+            document.Connection = ((ToadConnection)Plugin.AvailableConnections[1]).Connection;
+            IConnection shop = ((ToadConnection)Plugin.AvailableConnections[0]).Connection;
+            Assert.False(document.CanHandleUI(shop));
+            Assert.Same(shop, ((ToadConnection)asked.Last().Argument).Connection);
             Assert.Equal("HandleConnectionUI", asked.Last().Operation);
             Assert.Equal(Host.Shop, ((IToadConnection)asked.Last().Argument).Identifier);
         });

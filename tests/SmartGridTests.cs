@@ -2,6 +2,7 @@ using System.Data;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using DevExpress.XtraBars;
 using Quest.Toad.ActionManagement;
@@ -89,6 +90,10 @@ namespace Tests
             Assert.Equal(Host.Shop, model.Connections.Single().ConnectionIdentifier);
             Assert.Equal(new[] { "beta" }, model.Connections.Single().Schemas);
             Assert.Equal(new[] { "shop beta b1" }, Rows(Host.Tables(Active).Single()));
+            EditorForm loose = new EditorForm(null);
+            Global.MainForm.AddDocument(loose);
+            loose.Editor.LoadString("SELECT 1");
+            Assert.Equal(0, Host.WithWizard(Actions.FromEditor, wizard => { }));
         });
 
         [Fact]
@@ -164,6 +169,7 @@ namespace Tests
             Assert.Equal(15m, box.Value);
             box.Value = 20;
             Assert.Equal(20, first.AutoRefreshInterval);
+            Assert.Equal("20", typeof(ActionBarLevel).GetProperty("Text", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
             Create();
             Assert.Equal(15m, box.Value);
             Global.MainForm.AddDocument(new EditorForm(null));

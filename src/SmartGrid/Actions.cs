@@ -75,6 +75,9 @@ namespace Torritix.Toad.Implementation.SmartGrid
         /// </summary>
         private static void OpenWizardFromSqlStatement(string statement, IConnection connection, string selectedDatabase)
         {
+            // Does nothing when the editor or builder has no connection.
+            if (connection == null)
+                return;
             SmartGridModel model = new SmartGridModel
             {
                 Connections = new[]
