@@ -22,7 +22,7 @@ namespace Torritix.Toad.Implementation
 			process = new BackgroundProcess(backgroundTask);
 
             // Monitor the cancel event to invoke our own cancel event.
-            backgroundTask.CancelInvoked += delegate(object e, EventArgs f)
+            backgroundTask.CancelInvoked += delegate(object sender, EventArgs e)
             {
                 // Cancelled is raised with a null EventArgs, so handlers must not read it.
                 if (Cancelled != null)
