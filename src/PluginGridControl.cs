@@ -30,7 +30,7 @@ namespace Torritix.Toad.Implementation
         {
             get
             {
-                return (GridView)this.GridView;
+                return this.GridView;
             }
         }
 

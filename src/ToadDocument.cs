@@ -117,9 +117,8 @@ namespace Torritix.Toad.Implementation
         {
             get 
             {
-                bool could = CheckAction("Close");
                 // Both the add-on and the base class must allow closing.
-                return could && base.CanClose;
+                return CheckAction("Close") && base.CanClose;
             }
         }
         public override bool CanCopy
