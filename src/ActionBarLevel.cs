@@ -35,8 +35,8 @@ namespace Torritix.Toad.Implementation
             repositorySpinEdit = new RepositoryItemSpinEdit();
             repositorySpinEdit.TextEditStyle = DevExpress.XtraEditors.Controls.TextEditStyles.Standard;
             // Whole numbers from 1 to 99 only, because IsFloatValue is false.
-            repositorySpinEdit.MinValue = new decimal(1);
-            repositorySpinEdit.MaxValue = new decimal(99);
+            repositorySpinEdit.MinValue = 1;
+            repositorySpinEdit.MaxValue = 99;
             repositorySpinEdit.IsFloatValue = false;
             this.Edit = repositorySpinEdit;
             this.Width = 60;
@@ -81,7 +81,7 @@ namespace Torritix.Toad.Implementation
                     // The handler is detached while the value is set, so a programmatic change is
                     // not pushed back to the active document.
                     item.EditValueChanged -= new EventHandler(item.Edit_EditValueChanged);
-                    Instance.EditValue = value;
+                    item.EditValue = value;
                     item.EditValueChanged += new EventHandler(item.Edit_EditValueChanged);
                 }
             }
